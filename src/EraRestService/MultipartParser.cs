@@ -1,0 +1,134 @@
+using EraModels;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Web;
+
+namespace EraRestService
+{
+    /// <summary>
+    /// Splits a multipart body into one JSON action and any number of files; Success only turns
+    /// true once a file part is read.
+    /// </summary>
+    public class MultipartParser
+    {
+        byte[] requestData;
+
+        public MultipartParser(Stream stream)
+        {
+            try
+            {
+                Success = false;
+                // ISO-8859-1 maps every byte 0-255 to one char and back, so file bytes survive the
+                // string round trip unchanged.
+                Encoding encoding = Encoding.GetEncoding("iso-8859-1");
+                // Matches the empty spot right after the action part's name when the blank line
+                // follows at once, so the JSON body starts four chars later.
+                Regex regexOrgID = new Regex(@"(?<=SmartRentActionContent)(?=\r\n\r\n)");
+                // Only parts whose header gives the name as filename*=utf-8'' are taken as files;
+                // the match runs up to the blank line ending the headers.
+                Regex regexFileName = new Regex(@"(?<=filename\*\=utf-8'')(.*?)(?=\r\n\r\n)");
+				byte[] data = ToByteArray(stream);
+
+                requestData = data;
+                string stringRequest = encoding.GetString(data);
+                if (stringRequest.IndexOf("\r\n") > -1)
+                {
+                    // The first line of the body is the boundary, and splitting on it leaves each
+                    // part with its headers and content.
+                    String delimiter = stringRequest.Substring(0, stringRequest.IndexOf("\r\n"));
+                    string[] sections = stringRequest.Split(new string[] { delimiter }, StringSplitOptions.RemoveEmptyEntries);
+
+                    foreach (string section in sections)
+                    {
+                        Match mOrgID = regexOrgID.Match(section);
+                        if (mOrgID.Success)
+                        {
+                            // Skips the blank line that separates the part headers from the
+                            // content.
+                            int orgpropStartIndex = mOrgID.Index + mOrgID.Length + "\r\n\r\n".Length;
+                            string orgProperties = section.Substring(orgpropStartIndex);
+                            // Drops the CRLF that comes before the next boundary.
+                            int propEndIndex = orgProperties.LastIndexOf("\r\n");
+                            if (propEndIndex > -1)
+                            {
+                                orgProperties = orgProperties.Substring(0, propEndIndex);
+                            }
+                            // If several action parts arrive, the last one wins.
+                            SRAction = JsonConvert.DeserializeObject<SmartRentAction>(orgProperties);
+                        }
+                        else
+                        {
+                            Match mFileName = regexFileName.Match(section);
+                            if (mFileName.Success)
+                            {
+                                UploadedFile UploadedFile = new UploadedFile();
+                                UploadedFile.FileName = mFileName.Value.Trim();
+
+                                // As with the action part, the content begins after the blank
+                                // line; the last CRLF is dropped below.
+                                int fileStartIndex = mFileName.Index + mFileName.Length + "\r\n\r\n".Length;
+                                string uploadedFile = section.Substring(fileStartIndex);
+                                int fileEndIndex = uploadedFile.LastIndexOf("\r\n");
+                                if (fileEndIndex > -1)
+                                {
+                                    uploadedFile = uploadedFile.Substring(0, fileEndIndex);
+                                }
+                                UploadedFile.Data = encoding.GetBytes(uploadedFile);
+
+                                if (UploadedFiles == null)
+                                {
+                                    UploadedFiles = new List<UploadedFile>();
+                                }
+                                UploadedFiles.Add(UploadedFile);
+                                Success = true;
+                                
+                            }
+
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                // Any failure, including bad JSON, leaves Success false, though files already
+                // added stay in the list.
+                Success = false;
+            }
+        }
+
+		private byte[] ToByteArray(Stream stream)
+		{
+			// Reads in 32 KB chunks until Read returns zero, so the whole request is held in
+			// memory.
+			byte[] buffer = new byte[32768];
+			using (MemoryStream ms = new MemoryStream())
+			{
+				while (true)
+				{
+					int read = stream.Read(buffer, 0, buffer.Length);
+					if (read <= 0)
+						return ms.ToArray();
+					ms.Write(buffer, 0, read);
+				}
+			}
+		}
+
+        public SmartRentAction SRAction { get; private set; }
+		/// <summary>
+		/// Stays null when no file part is found.
+		/// </summary>
+		public List<UploadedFile> UploadedFiles { get; set; }
+        public bool Success { get; private set; }
+    }
+
+    public class UploadedFile
+    {
+        public string FileName { get; set; }
+        public byte[] Data { get; set; }
+    }
+}
