@@ -19,14 +19,14 @@ namespace ADODB
         string Name { [MethodImpl(MethodImplOptions.InternalCall), DispId(1100)] [return: MarshalAs(UnmanagedType.BStr)] get; }
 
         [DispId(0)]
-        object Value { [MethodImpl(MethodImplOptions.InternalCall), DispId(0)] [return: MarshalAs(UnmanagedType.Struct)] get; [MethodImpl(MethodImplOptions.InternalCall), DispId(0)] [param: In, MarshalAs(UnmanagedType.Struct)] set; }
+        dynamic Value { [MethodImpl(MethodImplOptions.InternalCall), DispId(0)] [return: MarshalAs(UnmanagedType.Struct)] get; [MethodImpl(MethodImplOptions.InternalCall), DispId(0)] [param: In, MarshalAs(UnmanagedType.Struct)] set; }
     }
 
     [ComImport, Guid("0000054C-0000-0010-8000-00AA006D2EA4"), DefaultMember("Value"), TypeIdentifier]
     public interface Field20 : _ADO
     {
         [DispId(0)]
-        object Value { [MethodImpl(MethodImplOptions.InternalCall), DispId(0)] [return: MarshalAs(UnmanagedType.Struct)] get; [MethodImpl(MethodImplOptions.InternalCall), DispId(0)] [param: In, MarshalAs(UnmanagedType.Struct)] set; }
+        dynamic Value { [MethodImpl(MethodImplOptions.InternalCall), DispId(0)] [return: MarshalAs(UnmanagedType.Struct)] get; [MethodImpl(MethodImplOptions.InternalCall), DispId(0)] [param: In, MarshalAs(UnmanagedType.Struct)] set; }
     }
 
     /// <summary>
@@ -103,5 +103,23 @@ namespace ADODB
 
         [DispId(1031)]
         string Sort { [MethodImpl(MethodImplOptions.InternalCall), DispId(1031)] [return: MarshalAs(UnmanagedType.BStr)] get; [MethodImpl(MethodImplOptions.InternalCall), DispId(1031)] [param: In, MarshalAs(UnmanagedType.BStr)] set; }
+    }
+
+    [ComImport, Guid("00000534-0000-0010-8000-00AA006D2EA4"), TypeIdentifier]
+    public interface _ADO
+    {
+    }
+
+    [ComImport, Guid("0000054D-0000-0010-8000-00AA006D2EA4"), TypeIdentifier]
+    public interface Fields20 : _ADO
+    {
+    }
+
+    /// <summary>
+    /// The coclass interface; <c>new Recordset()</c> creates the class named by CoClass.
+    /// </summary>
+    [ComImport, Guid("00000535-0000-0010-8000-00AA006D2EA4"), CoClass(typeof(RecordsetClass)), TypeIdentifier]
+    public interface Recordset : _Recordset
+    {
     }
 }

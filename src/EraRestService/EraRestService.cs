@@ -712,7 +712,7 @@ namespace EraRestService
 
                 if (lUpdOTATransport.CallStatus == Convert.ToInt16(CallStatus.enumCallStatus.csOk))
                 {
-                    lUpdOTATransport.RequestType = otaReq.RequestType;
+                    lUpdOTATransport.RequestType = (mivoRia.RequestType)otaReq.RequestType;
                     lUpdOTATransport.Debug = (short)((Debugging) ? 1 : 0);
                     LogHelper.LogInformation("constructing the OTA Request Transport object");
 

@@ -93,4 +93,30 @@ namespace cydaZa
         [MarshalAs(UnmanagedType.BStr)]
         public string ClientApplication;
     }
+
+    [Guid("8D1C2F6E-3A51-4B7E-9E0C-51C7A2B3D401")]
+    [ComImport]
+    [TypeIdentifier]
+    public interface _Event
+    {
+        [DispId(1610809344)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        void SetRounding([In][Out] ref short RoundingDP, [In] short RoundingMethod);
+
+        [DispId(1610809345)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        BusinessEventTransport GetBusinessEventTransport();
+
+        [DispId(1610809346)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        BusinessEventTransport Update([In][Out] ref BusinessEventTransport InputBusinessEventTransport);
+    }
+
+    [Guid("8D1C2F6E-3A51-4B7E-9E0C-51C7A2B3D402")]
+    [ComImport]
+    [CoClass(typeof(EventClass))]
+    [TypeIdentifier]
+    public interface Event : _Event
+    {
+    }
 }

@@ -67,4 +67,26 @@ namespace dravaLia
         [MarshalAs(UnmanagedType.Interface)]
         public ADODB.Recordset rsNotes;
     }
+
+    [Guid("2E6B9A10-57C4-4F1D-8B3E-6A0D9C4E7F01")]
+    [ComImport]
+    [TypeIdentifier]
+    public interface _Friday
+    {
+        [DispId(1610809344)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        ListsTransport GetLists([In][MarshalAs(UnmanagedType.BStr)] string ListTypeIds, [In] short LanguageId = 1);
+
+        [DispId(1610809345)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        SearchResultTransport GetSearchResults([In] short SearchType, [In][MarshalAs(UnmanagedType.BStr)] string SearchParameter, [In][MarshalAs(UnmanagedType.BStr)] string UserName, [In] short LanguageId = 1);
+    }
+
+    [Guid("2E6B9A10-57C4-4F1D-8B3E-6A0D9C4E7F02")]
+    [ComImport]
+    [CoClass(typeof(FridayClass))]
+    [TypeIdentifier]
+    public interface Friday : _Friday
+    {
+    }
 }

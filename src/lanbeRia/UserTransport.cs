@@ -25,4 +25,22 @@ namespace lanbeRia
         [MarshalAs(UnmanagedType.Interface)]
         public ADODB.Recordset rsTaskPermissions;
     }
+
+    [Guid("C5A07E3B-1F92-4D68-A4B0-3E8F6D2C9B01")]
+    [ComImport]
+    [TypeIdentifier]
+    public interface _User
+    {
+        [DispId(1610809344)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        UserTransport GetUser([In][MarshalAs(UnmanagedType.BStr)] string UserName, [In][MarshalAs(UnmanagedType.BStr)] string Password, [In] bool IsADFSUser, [In][MarshalAs(UnmanagedType.BStr)] string ClientVersion, [In] short LanguageId = 1);
+    }
+
+    [Guid("C5A07E3B-1F92-4D68-A4B0-3E8F6D2C9B02")]
+    [ComImport]
+    [CoClass(typeof(UserClass))]
+    [TypeIdentifier]
+    public interface User : _User
+    {
+    }
 }

@@ -31,4 +31,12 @@ namespace lorneDex
         [DispId(1610809344)]
         LocationTransport GetOfficeLocations([In] int LocationId = 1, [In] short LanguageId = 1);
     }
+
+    [Guid("55718798-D9D6-4768-AAEB-387DA2D29BDA")]
+    [ComImport]
+    [CoClass(typeof(LocationClass))]
+    [TypeIdentifier]
+    public interface Location : _Location
+    {
+    }
 }

@@ -107,4 +107,26 @@ namespace mivoRia
         reqProfileModify,
         reqVehRetRes
     }
+
+    [Guid("4B8E2D6A-0C3F-4A95-B7D1-9F2E5C8A6B01")]
+    [ComImport]
+    [TypeIdentifier]
+    public interface _OTA
+    {
+        [DispId(1610809344)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        OTATransport GetOTATransport();
+
+        [DispId(1610809345)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        OTATransport Request([In][Out] ref OTATransport InputOTATransport);
+    }
+
+    [Guid("4B8E2D6A-0C3F-4A95-B7D1-9F2E5C8A6B02")]
+    [ComImport]
+    [CoClass(typeof(OTAClass))]
+    [TypeIdentifier]
+    public interface OTA : _OTA
+    {
+    }
 }

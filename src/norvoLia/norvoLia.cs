@@ -53,4 +53,26 @@ namespace norvoLia
         [MarshalAs(UnmanagedType.Interface)]
         public ADODB.Recordset rsDamage;
     }
+
+    [Guid("9A3C5E71-2B4D-4F86-8C0E-7D1B3A5F9E01")]
+    [ComImport]
+    [TypeIdentifier]
+    public interface _Vehicle
+    {
+        [DispId(1610809344)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        VehicleTransport GetUpdateStructure();
+
+        [DispId(1610809345)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        VehicleTransport Save([In][Out] ref VehicleTransport InputVehicleTransport);
+    }
+
+    [Guid("9A3C5E71-2B4D-4F86-8C0E-7D1B3A5F9E02")]
+    [ComImport]
+    [CoClass(typeof(VehicleClass))]
+    [TypeIdentifier]
+    public interface Vehicle : _Vehicle
+    {
+    }
 }

@@ -51,4 +51,26 @@ namespace pririRio
         [MarshalAs(UnmanagedType.BStr)]
         public string ClientApplication;
     }
+
+    [Guid("E7F1A3C5-6D2B-4E08-9A4C-1B3D5F7E9A01")]
+    [ComImport]
+    [TypeIdentifier]
+    public interface _Image
+    {
+        [DispId(1610809344)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        ImageTransport GetUpdateStructure();
+
+        [DispId(1610809345)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        ImageTransport Save([In][Out] ref ImageTransport InputImageTransport);
+    }
+
+    [Guid("E7F1A3C5-6D2B-4E08-9A4C-1B3D5F7E9A02")]
+    [ComImport]
+    [CoClass(typeof(ImageClass))]
+    [TypeIdentifier]
+    public interface Image : _Image
+    {
+    }
 }

@@ -84,4 +84,12 @@ namespace symeTro
         [MethodImpl(MethodImplOptions.InternalCall)]
         InventoryCheckTransport GetUpdateStructure();
     }
+
+    [Guid("C643BBE8-5036-4E55-879F-C291B7E4170C")]
+    [ComImport]
+    [CoClass(typeof(InventoryClass))]
+    [TypeIdentifier]
+    public interface Inventory : _Inventory
+    {
+    }
 }
