@@ -41,7 +41,7 @@ namespace EraRestService.Tests
             if (body is HttpContent content)
                 request.Content = content;
             else if (body != null)
-                request.Content = new StringContent(body is string text ? text : JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+                request.Content = new StringContent(body is string text ? text : JsonConvert.SerializeObject(body, new JsonSerializerSettings { DateFormatHandling = DateFormatHandling.MicrosoftDateFormat }), Encoding.UTF8, "application/json");
             using (HttpClient client = new HttpClient())
             {
                 HttpResponseMessage response = client.SendAsync(request).Result;
