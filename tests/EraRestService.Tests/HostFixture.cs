@@ -41,13 +41,17 @@ namespace EraRestService.Tests
             if (body is HttpContent content)
                 request.Content = content;
             else if (body != null)
-                request.Content = new StringContent(body is string text ? text : JsonConvert.SerializeObject(body, new JsonSerializerSettings { DateFormatHandling = DateFormatHandling.MicrosoftDateFormat }), Encoding.UTF8, "application/json");
+                {
+                // WCF reads a date only in its escaped form "\/Date(...)\/".
+                string json = body is string text ? text : JsonConvert.SerializeObject(body, new JsonSerializerSettings { DateFormatHandling = DateFormatHandling.MicrosoftDateFormat });
+                request.Content = new StringContent(json.Replace("\"/Date(", "\"\\/Date(").Replace(")/\"", ")\\/\""), Encoding.UTF8, "application/json");
+            }
             using (HttpClient client = new HttpClient())
             {
                 HttpResponseMessage response = client.SendAsync(request).Result;
                 string answer = response.Content.ReadAsStringAsync().Result;
                 Assert.True(response.IsSuccessStatusCode, verb + " " + route + ": " + (int)response.StatusCode + " " + answer);
-                return JToken.Parse(answer);
+                return JsonConvert.DeserializeObject<JToken>(answer, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
             }
         }
 
