@@ -55,6 +55,12 @@ namespace EraRestService.Tests
             }
         }
 
+        /// <summary>
+        /// Calls a helper by reflection: the interop types carry TypeIdentifier, so a test that
+        /// names ADODB.Recordset in a call would need the original interop assembly to compile.
+        /// </summary>
+        public static object Invoke(Type helper, string method, params object[] arguments) => helper.GetMethod(method).Invoke(null, arguments);
+
         public static string Url(string route, int port = 0) => "http://127.0.0.1:" + (port == 0 ? Port : port) + "/EraRestService.svc/" + route;
 
         public static string Basic(string clientId, string secret) => "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(clientId + ":" + secret));
