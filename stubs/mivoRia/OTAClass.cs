@@ -59,7 +59,7 @@ namespace mivoRia
                 switch (input.RequestType)
                 {
                     case RequestType.reqVehAvailRate:
-                        if (LocationsKnown(core, answer))
+                        if (LocationsKnown(core, ref answer))
                             Price(input, core, answer);
                         return answer;
 
@@ -69,7 +69,7 @@ namespace mivoRia
                             uniqueId = "R" + (100001 + BackOfficeStore.Reservations.Count);
                         else if (!BackOfficeStore.Reservations.ContainsKey(uniqueId))
                             return Error(answer, "UniqueID", "Unknown reservation " + uniqueId);
-                        if (!LocationsKnown(core, answer))
+                        if (!LocationsKnown(core, ref answer))
                             return answer;
                         if (Price(input, core, answer) == 0)
                             return Error(answer, "Vehicle", "The requested vehicle is not available");
@@ -105,14 +105,14 @@ namespace mivoRia
             }
         }
 
-        private static bool LocationsKnown(DataRow core, OTATransport answer)
+        private static bool LocationsKnown(DataRow core, ref OTATransport answer)
         {
             foreach (string column in new[] { "PickUpLocation_Code", "ReturnLocation_Code" })
             {
                 string code = Convert.ToString(core[column]).Replace("'", "''");
                 if (BackOfficeStore.Table("Locations").Select("LocationCode = '" + code + "'").Length == 0)
                 {
-                    Error(answer, "LocationCode", "Unknown location code " + core[column]);
+                    answer = Error(answer, "LocationCode", "Unknown location code " + core[column]);
                     return false;
                 }
             }
