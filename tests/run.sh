@@ -11,6 +11,8 @@ dotnet build tests/EraRestService.Tests/EraRestService.Tests.csproj -nologo -v q
 PORT=$(python3 -c 'import socket; s=socket.socket(); s.bind(("127.0.0.1",0)); print(s.getsockname()[1])')
 rm -f src/EraRestService/EraRestService.customconfig.xml
 bash stubs/host/start.sh "$PORT" || exit 1
+# Loads the default settings now, before a test writes its own settings file into the web root.
+curl -s "http://127.0.0.1:$PORT/EraRestService.svc/Locations" >/dev/null
 RUNNER=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48*/xunit.console.exe | head -1)
 ERA_TEST_PORT=$PORT mono "$RUNNER" tests/EraRestService.Tests/bin/Debug/net48/EraRestService.Tests.dll -noshadow -xml /tmp/erarestservice-tests.xml "$@"
 STATUS=$?

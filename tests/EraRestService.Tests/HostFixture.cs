@@ -17,7 +17,7 @@ namespace EraRestService.Tests
     /// </summary>
     public static class Service
     {
-        public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
+        public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
         public static readonly string WebRoot = Path.Combine(Root, "src", "EraRestService");
         public static int Port => int.Parse(Environment.GetEnvironmentVariable("ERA_TEST_PORT") ?? "8080");
         private static string _token;
