@@ -225,16 +225,12 @@ namespace EraRestService {
                                           )
                            };
 
-
-
+                           LogHelper.LogInformation("add RentalRole to RentalRole list", false, false);
+                           // Only a role whose renter matched a customer row is added.
+                           RRList.Add(RRItem);
                         }
                         //clear the filter as we need to reuse it to get the RentingEntity record
                         rsCustomers.Filter = "";
-
-                        LogHelper.LogInformation("add RentalRole to RentalRole list", false, false);
-                        // This runs for every role with a positive RenterID, including roles where
-                        // no customer row matched.
-                        RRList.Add(RRItem);
                      }
                      rsRoles.MoveNext();
                   } while (!rsRoles.EOF);

@@ -97,9 +97,7 @@ namespace EraRestService
                         itemInventoryCheck.Colour = rsInventoryCheckItems.Fields["Colour"].Value.ToString();
                         itemInventoryCheck.ItemCheckUserName = rsInventoryCheckItems.Fields["CheckedBy"].Value.ToString();
                         itemInventoryCheck.Comment = rsInventoryCheckItems.Fields["Comment"].Value.ToString();
-                        // Copies LastUpdatedBy from the check's recordset, not the item's, so
-                        // every item gets the check-level value.
-                        itemInventoryCheck.LastUpdatedBy = rsInventoryCheck.Fields["LastUpdatedBy"].Value.ToString();
+                        itemInventoryCheck.LastUpdatedBy = rsInventoryCheckItems.Fields["LastUpdatedBy"].Value.ToString();
 
                         //assign values to inventory check items
                         LogHelper.LogInformation("assign InventoryCheck item values");

@@ -185,9 +185,9 @@ namespace EraRestService
                                 // A BaseLocation that is not a number is read as 0.
                                 int.TryParse(GetNodeValue(xNode), out baseLocation);
 
-                                // The path starts with //, so it searches the whole document, not
-                                // just this accessor, and every accessor gets the same endpoints.
-                                endpointNodes = accessorNode.SelectNodes("//Endpoints/Endpoint");
+                                // The path is relative, so each accessor gets only the endpoints
+                                // listed under it.
+                                endpointNodes = accessorNode.SelectNodes("Endpoints/Endpoint");
                                 if (endpointNodes != null)
                                 {
                                     foreach (XmlNode endpointNode in endpointNodes)

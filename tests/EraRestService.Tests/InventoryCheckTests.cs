@@ -33,6 +33,8 @@ namespace EraRestService.Tests
         {
             JToken open = Service.Call("GET", "InventoryCheck/3/false/false");
             JToken item = open["Items"][0];
+            Assert.Equal("bob", (string)open["LastUpdatedBy"]);
+            Assert.Equal("alice", (string)item["LastUpdatedBy"]);
             item["TranType"] = "U";
             item["ItemCheckUserName"] = "alice";
             item["ItemCheckDateTime"] = "/Date(1797244700000)/";

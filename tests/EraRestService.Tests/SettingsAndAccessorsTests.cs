@@ -29,6 +29,10 @@ namespace EraRestService.Tests
       <ISOCountry>GB</ISOCountry><ISOCurrency>GBP</ISOCurrency><BaseLocation>99</BaseLocation><ClientApplication>GBPortal</ClientApplication>
       <Endpoints><Endpoint Name=""Location"" Verb=""Get"" /><Endpoint Name=""OTA"" Verb=""Post"" /></Endpoints>
     </Accessor>
+    <Accessor>
+      <ClientID>lists-only</ClientID><ClientSecret>pw2</ClientSecret><ISOCountry>IE</ISOCountry><ISOCurrency>EUR</ISOCurrency><BaseLocation>1</BaseLocation>
+      <Endpoints><Endpoint Name=""List"" Verb=""Get"" /></Endpoints>
+    </Accessor>
     <Accessor><ClientID>incomplete</ClientID><ClientSecret>pw</ClientSecret><ISOCountry>GB</ISOCountry><BaseLocation>1</BaseLocation></Accessor>
   </Accessors>
 </Settings>", Port);
@@ -78,6 +82,8 @@ namespace EraRestService.Tests
             Assert.Empty(Get("Locations", Service.Basic("partner-gb", CustomSettingsHost.Secret)));
 
             Assert.Equal(JTokenType.Null, Get("Lists/1", Service.Basic("partner-gb", CustomSettingsHost.Secret)).Type);
+            Assert.Equal(JTokenType.Array, Get("Lists/1", Service.Basic("lists-only", "pw2")).Type);
+            Assert.Equal(JTokenType.Null, Get("Locations", Service.Basic("lists-only", "pw2")).Type);
             Assert.Equal(JTokenType.Null, Get("Locations", Service.Basic("partner-gb", "wrong")).Type);
             Assert.Equal(JTokenType.Null, Get("Locations", Service.Basic("nobody", CustomSettingsHost.Secret)).Type);
             Assert.Equal(JTokenType.Null, Get("Locations", Service.Basic("incomplete", "pw")).Type);
