@@ -22,6 +22,11 @@ namespace EraModels
 
     public class AuthToken
     {
+        public AuthToken()
+        {
+            Token = string.Empty;
+        }
+
         public string Token { get; set; }
     }
 
