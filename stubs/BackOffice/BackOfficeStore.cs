@@ -72,6 +72,12 @@ namespace BackOffice
             return recordset == null ? Enumerable.Empty<DataRow>() : ((RecordsetClass)recordset).Table.Rows.Cast<DataRow>();
         }
 
+        /// <summary>A value as a quoted string literal for a filter.</summary>
+        public static string Quoted(object value)
+        {
+            return "'" + Convert.ToString(value).Replace("'", "''") + "'";
+        }
+
         public static int NextId(string tableName, string column)
         {
             DataTable table = _data.Tables[tableName];

@@ -45,7 +45,7 @@ namespace dravaLia
         public SearchResultTransport GetSearchResults(short SearchType, string SearchParameter, string UserName, short LanguageId = 1)
         {
             SearchResultTransport transport = new SearchResultTransport() { SearchType = SearchType, CallStatus = BackOfficeStore.CallOk };
-            string parameter = "'" + (SearchParameter ?? string.Empty).Replace("'", "''") + "'";
+            string parameter = BackOfficeStore.Quoted(SearchParameter);
 
             lock (BackOfficeStore.Sync)
             {

@@ -28,7 +28,7 @@ namespace lanbeRia
 
                 transport.CallStatus = BackOfficeStore.CallOk;
                 transport.AppVersion = Convert.ToString(user["AppVersion"]);
-                foreach (DataRow userLocation in BackOfficeStore.Table("UserLocations").Select("UserName = '" + UserName.Replace("'", "''") + "'"))
+                foreach (DataRow userLocation in BackOfficeStore.Table("UserLocations").Select("UserName = " + BackOfficeStore.Quoted(UserName)))
                 {
                     DataRow location = BackOfficeStore.Table("Locations").Select("LocationID = " + userLocation["LocationId"]).First();
                     transport.rsLocations.AddNew();

@@ -109,8 +109,7 @@ namespace mivoRia
         {
             foreach (string column in new[] { "PickUpLocation_Code", "ReturnLocation_Code" })
             {
-                string code = Convert.ToString(core[column]).Replace("'", "''");
-                if (BackOfficeStore.Table("Locations").Select("LocationCode = '" + code + "'").Length == 0)
+                if (BackOfficeStore.Table("Locations").Select("LocationCode = " + BackOfficeStore.Quoted(core[column])).Length == 0)
                 {
                     answer = Error(answer, "LocationCode", "Unknown location code " + core[column]);
                     return false;
@@ -134,7 +133,7 @@ namespace mivoRia
             List<DataRow> preferences = BackOfficeStore.Rows(input.rsVehPrefs).ToList();
             int id = 0;
 
-            foreach (DataRow rate in BackOfficeStore.Table("Rates").Select("LocationCode = '" + pickUp.Replace("'", "''") + "' AND CurrencyCode = '" + currency.Replace("'", "''") + "'", "DailyRate"))
+            foreach (DataRow rate in BackOfficeStore.Table("Rates").Select("LocationCode = " + BackOfficeStore.Quoted(pickUp) + " AND CurrencyCode = " + BackOfficeStore.Quoted(currency), "DailyRate"))
             {
                 if (preferences.Count > 0 && !preferences.Any(p => Fits(p, "Code", rate) && Fits(p, "VehicleCategory", rate)))
                     continue;
@@ -146,7 +145,7 @@ namespace mivoRia
 
                 foreach (DataRow equip in BackOfficeStore.Rows(input.rsPricedEquips))
                 {
-                    DataRow equipRate = BackOfficeStore.Table("EquipRates").Select("EquipType = '" + Convert.ToString(equip["EquipType"]).Replace("'", "''") + "' AND CurrencyCode = '" + currency.Replace("'", "''") + "'").FirstOrDefault();
+                    DataRow equipRate = BackOfficeStore.Table("EquipRates").Select("EquipType = " + BackOfficeStore.Quoted(equip["EquipType"]) + " AND CurrencyCode = " + BackOfficeStore.Quoted(currency)).FirstOrDefault();
                     if (equipRate == null)
                         continue;
                     int quantity = equip.IsNull("Quantity") ? 1 : Convert.ToInt32(equip["Quantity"]);
@@ -156,14 +155,14 @@ namespace mivoRia
                 }
                 foreach (DataRow coverage in BackOfficeStore.Rows(input.rsPricedCoverages))
                 {
-                    DataRow coverageRate = BackOfficeStore.Table("CoverageRates").Select("CoverageType = '" + Convert.ToString(coverage["CoverageType"]).Replace("'", "''") + "' AND CurrencyCode = '" + currency.Replace("'", "''") + "'").FirstOrDefault();
+                    DataRow coverageRate = BackOfficeStore.Table("CoverageRates").Select("CoverageType = " + BackOfficeStore.Quoted(coverage["CoverageType"]) + " AND CurrencyCode = " + BackOfficeStore.Quoted(currency)).FirstOrDefault();
                     if (coverageRate == null)
                         continue;
                     decimal amount = Convert.ToDecimal(coverageRate["DailyRate"]) * days;
                     total += amount;
                     AddRow(answer.rsPricedCoverages, id, "CoverageType", coverage["CoverageType"], "Amount", amount, "CurrencyCode", currency);
                 }
-                foreach (DataRow fee in BackOfficeStore.Table("LocationFees").Select("LocationCode = '" + pickUp.Replace("'", "''") + "'"))
+                foreach (DataRow fee in BackOfficeStore.Table("LocationFees").Select("LocationCode = " + BackOfficeStore.Quoted(pickUp)))
                 {
                     total += Convert.ToDecimal(fee["Amount"]);
                     AddRow(answer.rsFees, id, "Purpose", fee["Purpose"], "Description", fee["Description"], "Amount", fee["Amount"], "CurrencyCode", currency);
