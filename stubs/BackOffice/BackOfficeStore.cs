@@ -111,12 +111,14 @@ namespace BackOffice
             else
             {
                 int id = Convert.ToInt32(source[keyColumn]);
-                target = table.Rows.Cast<DataRow>().FirstOrDefault(r => Convert.ToInt32(r[keyColumn]) == id);
+                DataRow[] matches = table.Rows.Cast<DataRow>().Where(r => Convert.ToInt32(r[keyColumn]) == id).ToArray();
+                target = matches.FirstOrDefault();
                 if (target == null || tranType == "")
                     return target;
                 if (tranType == "D")
                 {
-                    table.Rows.Cast<DataRow>().Where(r => Convert.ToInt32(r[keyColumn]) == id).ToList().ForEach(r => table.Rows.Remove(r));
+                    foreach (DataRow match in matches)
+                        table.Rows.Remove(match);
                     return target;
                 }
             }
@@ -130,9 +132,8 @@ namespace BackOffice
                     continue;
                 target[name] = source[column];
             }
-            foreach (string column in new[] { "Timestamp" })
-                if (table.Columns.Contains(column))
-                    target[column] = NewTimestamp();
+            if (table.Columns.Contains("Timestamp"))
+                target["Timestamp"] = NewTimestamp();
             foreach (string column in new[] { "UpdatedBy", "LastUpdatedBy" })
                 if (table.Columns.Contains(column) && userName != null)
                     target[column] = userName;
