@@ -925,7 +925,7 @@ namespace EraRestService
                             foreach (OTA_Document ota_document in otaReq.OTA_VehResRQ.VehResRQCore.Customer.Primary.Documents)
                             {
                                 lrsDocuments.AddNew();
-                                lrsDocuments.Fields["CustomerID"].Value = lOffLocServiceId;
+                                lrsDocuments.Fields["CustomerID"].Value = lrsCustomers.Fields["ID"].Value;
                                 lrsDocuments.Fields["DocType"].Value = ota_document.DocType;
                                 lrsDocuments.Fields["DocID"].Value = ota_document.DocID;
                                 if (ota_document.ExpireDate != null && ota_document.ExpireDate > DateTime.MinValue)
@@ -1054,7 +1054,7 @@ namespace EraRestService
                             foreach (OTA_Document ota_document in otaReq.OTA_VehModifyRQ.VehModifyRQCore.Customer.Primary.Documents)
                             {
                                 lrsDocuments.AddNew();
-                                lrsDocuments.Fields["CustomerID"].Value = lOffLocServiceId;
+                                lrsDocuments.Fields["CustomerID"].Value = lrsCustomers.Fields["ID"].Value;
                                 lrsDocuments.Fields["DocType"].Value = ota_document.DocType;
                                 lrsDocuments.Fields["DocID"].Value = ota_document.DocID;
                                 if (ota_document.ExpireDate != null && ota_document.ExpireDate > DateTime.MinValue)

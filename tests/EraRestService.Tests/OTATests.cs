@@ -43,7 +43,7 @@ namespace EraRestService.Tests
             SpecialEquipPrefs = new object[0]
         };
 
-        private static readonly object Info = new { ArrivalDetails = new { Number = "EI123" }, CoveragePrefs = new[] { new { CoverageType = "CDW" } }, OffLocServices = new object[0] };
+        private static readonly object Info = new { ArrivalDetails = new { Number = "EI123" }, CoveragePrefs = new[] { new { CoverageType = "CDW" } }, OffLocServices = new[] { new { Type = "Delivery", Address = new { AddressLines = new[] { "1 Harbour View", "Howth" } } } } };
 
         private static readonly object Source = new { Source = new { ISOCountry = "IE", ISOCurrency = "EUR" } };
 
@@ -74,6 +74,7 @@ namespace EraRestService.Tests
             Assert.Equal("Confirmed", (string)response["Status"]);
             Assert.Equal(180m, (decimal)response["VehAvails"].Single()["TotalCharge"]["EstimatedTotalAmount"] - 2.5m);
             Assert.Equal("Byrne", (string)response["Customer"]["Primary"]["PersonName"]["Surname"]);
+            Assert.Equal("IE12345", (string)response["Customer"]["Primary"]["Documents"].Single()["DocID"]);
         }
 
         [Fact]
@@ -98,6 +99,7 @@ namespace EraRestService.Tests
 
             Assert.Equal(uniqueId, (string)response["UniqueID"]["UniqueID"]);
             Assert.Equal(225m, (decimal)response["VehAvails"].Single()["TotalCharge"]["RateTotalAmount"]);
+            Assert.Equal("IE12345", (string)response["Customer"]["Primary"]["Documents"].Single()["DocID"]);
             Assert.Equal(225m, (decimal)Retrieve(uniqueId)["VehAvails"].Single()["TotalCharge"]["RateTotalAmount"]);
         }
 
