@@ -24,6 +24,7 @@ namespace EraRestService
         public static short RoundingDP = 3;
         public static short RoundingMethod = 0;
         public static string EmailProfile = string.Empty;
+        public static string DocumentFolder = Path.Combine(Path.GetTempPath(), "erarestservice-documents");
         public static List<APIAccessor> APIAccessors;
         static bool _settingsLoaded = false;
 
@@ -45,6 +46,7 @@ namespace EraRestService
             RoundingDP = Convert.ToInt16(lSettingsHelper.GetGeneralSetting("RoundingDP", "3"));
             RoundingMethod = Convert.ToInt16(lSettingsHelper.GetGeneralSetting("RoundingMethod", "0"));
             EmailProfile = lSettingsHelper.GetGeneralSetting("EmailProfile", string.Empty);
+            DocumentFolder = Path.GetFullPath(lSettingsHelper.GetGeneralSetting("DocumentFolder", DocumentFolder));
             APIAccessors = lSettingsHelper.GetAPIAccessors();
             _settingsLoaded = true;
         }
@@ -1238,7 +1240,8 @@ namespace EraRestService
 
                         if (docItem != null)
                         {
-                            var dirPath = docItem.DocumentFilePath;
+                            // A relative path is taken inside the document folder, and no file may lie outside it.
+                            var dirPath = Path.Combine(DocumentFolder, docItem.DocumentFilePath);
                             string seperator = string.Empty;
 
                             if (dirPath.IndexOf("\\") >= 0)
@@ -1256,10 +1259,14 @@ namespace EraRestService
                             }
 
 
+                            string filePath = Path.GetFullPath(dirPath + docItem.DocumentFileName);
+                            if (!filePath.StartsWith(DocumentFolder.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                                throw new UnauthorizedAccessException("document outside the document folder: " + filePath);
+
                             if (!Directory.Exists(dirPath))
                                 Directory.CreateDirectory(dirPath);
 
-                            File.WriteAllBytes(dirPath + docItem.DocumentFileName, item.Data);
+                            File.WriteAllBytes(filePath, item.Data);
                         }
                     }
 
@@ -1281,6 +1288,8 @@ namespace EraRestService
                             lLRCTemp.Fields["DocumentId"].Value = parser.SRAction.DocumentId;
                             lLRCTemp.Fields["KeyId"].Value = parser.SRAction.EntityId;
                             lLRCTemp.Fields["KeyGUID"].Value = parser.SRAction.EntityGUID;
+                            lLRCTemp.Fields["DocumentFileName"].Value = docItem.DocumentFileName;
+                            lLRCTemp.Fields["DocumentFilePath"].Value = docItem.DocumentFilePath;
                             lLRCTemp.Update();
                         }
 

@@ -24,14 +24,15 @@ namespace EraRestService
             {
                 Success = false;
                 // ISO-8859-1 maps every byte 0-255 to one char and back, so file bytes survive the
-                // string round trip unchanged.
+                // string round trip unchanged; the action's JSON and the file names are UTF-8 and
+                // are read back as such.
                 Encoding encoding = Encoding.GetEncoding("iso-8859-1");
-                // Matches the empty spot right after the action part's name when the blank line
-                // follows at once, so the JSON body starts four chars later.
-                Regex regexOrgID = new Regex(@"(?<=SmartRentActionContent)(?=\r\n\r\n)");
+                // Matches the empty spot right after the action part's name at the end of its
+                // line; the JSON body starts after the blank line that ends the part headers.
+                Regex regexOrgID = new Regex(@"(?<=SmartRentActionContent)(?=\r\n)");
                 // Only parts whose header gives the name as filename*=utf-8'' are taken as files;
-                // the match runs up to the blank line ending the headers.
-                Regex regexFileName = new Regex(@"(?<=filename\*\=utf-8'')(.*?)(?=\r\n\r\n)");
+                // the match runs to the end of that header line.
+                Regex regexFileName = new Regex(@"(?<=filename\*\=utf-8'')(.*?)(?=\r\n)");
 				byte[] data = ToByteArray(stream);
 
                 requestData = data;
@@ -50,7 +51,7 @@ namespace EraRestService
                         {
                             // Skips the blank line that separates the part headers from the
                             // content.
-                            int orgpropStartIndex = mOrgID.Index + mOrgID.Length + "\r\n\r\n".Length;
+                            int orgpropStartIndex = section.IndexOf("\r\n\r\n", mOrgID.Index) + "\r\n\r\n".Length;
                             string orgProperties = section.Substring(orgpropStartIndex);
                             // Drops the CRLF that comes before the next boundary.
                             int propEndIndex = orgProperties.LastIndexOf("\r\n");
@@ -59,7 +60,7 @@ namespace EraRestService
                                 orgProperties = orgProperties.Substring(0, propEndIndex);
                             }
                             // If several action parts arrive, the last one wins.
-                            SRAction = JsonConvert.DeserializeObject<SmartRentAction>(orgProperties);
+                            SRAction = JsonConvert.DeserializeObject<SmartRentAction>(Encoding.UTF8.GetString(encoding.GetBytes(orgProperties)));
                         }
                         else
                         {
@@ -67,11 +68,11 @@ namespace EraRestService
                             if (mFileName.Success)
                             {
                                 UploadedFile UploadedFile = new UploadedFile();
-                                UploadedFile.FileName = mFileName.Value.Trim();
+                                UploadedFile.FileName = Encoding.UTF8.GetString(encoding.GetBytes(mFileName.Value.Trim()));
 
                                 // As with the action part, the content begins after the blank
                                 // line; the last CRLF is dropped below.
-                                int fileStartIndex = mFileName.Index + mFileName.Length + "\r\n\r\n".Length;
+                                int fileStartIndex = section.IndexOf("\r\n\r\n", mFileName.Index) + "\r\n\r\n".Length;
                                 string uploadedFile = section.Substring(fileStartIndex);
                                 int fileEndIndex = uploadedFile.LastIndexOf("\r\n");
                                 if (fileEndIndex > -1)

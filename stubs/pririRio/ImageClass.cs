@@ -13,7 +13,7 @@ namespace pririRio
             return new ImageTransport()
             {
                 CallStatus = BackOfficeStore.CallOk,
-                rsDocumentItems = BackOfficeStore.Structure("DocumentId:i KeyId:i KeyGUID:s"),
+                rsDocumentItems = BackOfficeStore.Structure("DocumentId:i KeyId:i KeyGUID:s DocumentFileName:s DocumentFilePath:s"),
                 rsDocumentKeys = BackOfficeStore.Structure("DocumentId:i KeyId:i KeyGUID:s")
             };
         }
@@ -30,6 +30,8 @@ namespace pririRio
                     saved["DocumentId"] = item["DocumentId"];
                     saved["KeyId"] = item["KeyId"];
                     saved["KeyGUID"] = item["KeyGUID"];
+                    saved["DocumentFileName"] = item["DocumentFileName"];
+                    saved["DocumentFilePath"] = item["DocumentFilePath"];
                     saved["UserId"] = InputImageTransport.UserData.UserId;
                     saved["ClientApplication"] = InputImageTransport.UserData.ClientApplication;
                     saved["DateSaved"] = DateTime.Now;

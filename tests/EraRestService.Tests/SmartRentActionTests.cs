@@ -4,6 +4,8 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
+using System.Threading.Tasks;
+using EraModels;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -11,6 +13,8 @@ namespace EraRestService.Tests
 {
     public class SmartRentActionTests
     {
+        // The document folder of the default settings, as the service's own default names it.
+        private static readonly string DocumentFolder = Path.Combine(Path.GetTempPath(), "erarestservice-documents");
         private static readonly byte[] BinaryFile = { 0x00, 0x01, 0xFF, 0xFE, 0x0D, 0x0A, 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A };
 
         /// <summary>A body as MultipartParser reads it: the action part, then one part per file.</summary>
@@ -43,7 +47,7 @@ namespace EraRestService.Tests
         [Fact]
         public void UploadWritesEachFileByteForByteIntoItsFolder()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "era-upload-" + Guid.NewGuid().ToString("N"));
+            string folder = Path.Combine(DocumentFolder, "era-upload-" + Guid.NewGuid().ToString("N"));
             byte[] text = Encoding.UTF8.GetBytes("licence scan\n");
 
             Assert.Equal(0, (int)Post(Body(Action(folder), ("licence.txt", text), ("photo.png", BinaryFile)))["CallStatus"]["Code"]);
@@ -55,10 +59,34 @@ namespace EraRestService.Tests
         [Fact]
         public void UploadWithoutAFilePartAnswersFatalErrorAndWritesNothing()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "era-upload-" + Guid.NewGuid().ToString("N"));
+            string folder = Path.Combine(DocumentFolder, "era-upload-" + Guid.NewGuid().ToString("N"));
 
             Assert.Equal(2, (int)Post(Body(Action(folder)))["CallStatus"]["Code"]);
             Assert.False(Directory.Exists(folder));
+        }
+
+        [Fact]
+        public void UploadToAFolderOutsideTheDocumentFolderAnswersErrorAndWritesNothing()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "era-elsewhere-" + Guid.NewGuid().ToString("N"));
+
+            Assert.Equal(1, (int)Post(Body(Action(folder), ("licence.txt", new byte[] { 65 })))["CallStatus"]["Code"]);
+            Assert.False(Directory.Exists(folder));
+        }
+
+        [Fact]
+        public async Task UploadSavesADocumentRowForEachItem()
+        {
+            string folder = Path.Combine(DocumentFolder, "era-upload-" + Guid.NewGuid().ToString("N"));
+            global::EraRestService.EraRestService.AuthenticateToken = false;
+            byte[] body = Body(new { DocumentId = 77, EntityId = 5001, EntityGUID = "3f1c9a", DocumentItems = new[] { new { DocumentFileName = "licence.txt", DocumentFilePath = folder }, new { DocumentFileName = "photo.png", DocumentFilePath = folder } } },
+                ("licence.txt", new byte[] { 65 }), ("photo.png", BinaryFile));
+
+            Assert.Equal(CallStatus.enumCallStatus.csOk, (await new global::EraRestService.EraRestService().PostSmartRentAction(new MemoryStream(body))).CallStatus.Code);
+            var rows = BackOffice.BackOfficeStore.Table("DocumentItems").Select("DocumentId = 77");
+            Assert.Equal(new[] { "licence.txt", "photo.png" }, rows.Select(r => (string)r["DocumentFileName"]));
+            Assert.All(rows, r => Assert.Equal(folder, (string)r["DocumentFilePath"]));
+            Directory.Delete(folder, true);
         }
 
         [Fact]
@@ -71,6 +99,20 @@ namespace EraRestService.Tests
             Assert.Equal("/docs/damage/", parser.SRAction.DocumentItems[1].DocumentFilePath);
             Assert.Equal(new[] { "licence.txt", "photo.png" }, parser.UploadedFiles.Select(f => f.FileName));
             Assert.Equal(BinaryFile, parser.UploadedFiles[1].Data);
+        }
+
+        [Fact]
+        public void ParserReadsUtf8TextAndPartsWithAContentTypeLine()
+        {
+            string action = "{\"EntityGUID\":\"Seán\",\"DocumentItems\":[{\"DocumentFileName\":\"façade.png\"}]}";
+            byte[] body = Encoding.UTF8.GetBytes("--B0undary\r\nContent-Disposition: form-data; name=SmartRentActionContent\r\nContent-Type: application/json\r\n\r\n" + action
+                + "\r\n--B0undary\r\nContent-Disposition: form-data; name=file; filename*=utf-8''façade.png\r\nContent-Type: image/png\r\n\r\nPNG\r\n--B0undary--\r\n");
+            MultipartParser parser = new MultipartParser(new MemoryStream(body));
+
+            Assert.True(parser.Success);
+            Assert.Equal("Seán", parser.SRAction.EntityGUID);
+            Assert.Equal("façade.png", parser.UploadedFiles.Single().FileName);
+            Assert.Equal(Encoding.ASCII.GetBytes("PNG"), parser.UploadedFiles.Single().Data);
         }
 
         [Fact]
