@@ -90,9 +90,9 @@ namespace EraRestService
             }
             finally
             {
-               // Forced entry, so every lookup is logged with its value, including ones read from
-               // encrypted nodes.
-               LogHelper.LogInformation(nodeKey + (foundSetting ? " configured as '" + value + "'" : " not configured"), true);
+               // Forced entry, so every lookup is logged, without its value: a setting may hold a
+               // password or key.
+               LogHelper.LogInformation(nodeKey + (foundSetting ? " configured" : " not configured"), true);
             }
 
             return value;
@@ -194,7 +194,7 @@ namespace EraRestService
                                     {
                                         APIEndPoint endpoint = new APIEndPoint();
                                         // A missing Name or Verb attribute throws here, and the
-                                        // outer catch then ends the whole scan.
+                                        // outer catch then logs it and ends the whole scan.
                                         endpoint.Name = endpointNode.Attributes["Name"].InnerXml.Trim().ToUpper();
                                         endpoint.Verb = endpointNode.Attributes["Verb"].InnerXml.Trim().ToUpper();
                                         endpoints.Add(endpoint);
@@ -235,9 +235,9 @@ namespace EraRestService
                     }
                 }
             }
-            catch 
+            catch (Exception ex)
             {
-                     
+                LogHelper.LogError(ex.Message);
             }
             
 
@@ -262,7 +262,7 @@ namespace EraRestService
             }
             else
             {
-                returnValue = node.InnerXml;
+                returnValue = node.InnerText;
             }
 
             return returnValue;

@@ -106,7 +106,8 @@ namespace EraRestService.Tests
             string folder = "/tmp/erarestservice-" + _port + "/eventlog";
 
             string entries = string.Join("\n", Directory.GetFiles(folder, "*.log", SearchOption.AllDirectories).Select(f => File.ReadAllText(f).Replace("\0", "")));
-            Assert.Contains("Debug configured as '1'", entries);
+            Assert.Contains("Debug configured", entries);
+            Assert.DoesNotContain("configured as", entries);
             Assert.Contains("GetLocationsFromBaseLocation - start", entries);
         }
 
