@@ -51,7 +51,7 @@ namespace EraRestService
                     // counts toward the 30000 chars.
                     if (message.Length > 30000)
                     {
-                        message = message.Trim().Substring(0, 30000);
+                        message = message.Substring(0, 30000).Trim();
                     }
                     EventLog.WriteEntry(_eventLogSource, message, type);
                 }

@@ -25,7 +25,7 @@ namespace EraRestService
 
             try
             {
-                DirectoryEntry entry = new DirectoryEntry("LDAP://" + domain, userName, password);
+                using DirectoryEntry entry = new DirectoryEntry("LDAP://" + domain, userName, password);
                 // Reading NativeObject forces the bind with the given credentials; a bad password
                 // throws here and lands in the catch, returning false.
                 object result = entry.NativeObject;
@@ -33,7 +33,7 @@ namespace EraRestService
 
                 // A successful bind alone is not enough: the account must also be found by
                 // SAMAccountName, or the method returns false even though ret is already true.
-                DirectorySearcher searcher = new DirectorySearcher(entry);
+                using DirectorySearcher searcher = new DirectorySearcher(entry);
                 searcher.Filter = "(SAMAccountName=" + EscapeLdapFilterValue(userName) + ")";
                 searcher.PropertiesToLoad.Add("cn");
                 SearchResult aresult = searcher.FindOne();
