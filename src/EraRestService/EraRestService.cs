@@ -251,10 +251,13 @@ namespace EraRestService
                                 Recordset lrsChargeBalance = lReturnBusinessEventTransport.rsChargeBalance;
                                 LogHelper.LogInformation("calling ConstructBusinessEvent");
                                 lReturnBusinessEvent = BusinessEventHelper.ConstructBusinessEvent(businessEventToSave, null, null, null, null, null, null, null, null, lrsPayments, lrsChargeBalance, null, (CallStatus.enumCallStatus)lReturnBusinessEventTransport.CallStatus);
-                                lReturnBusinessEvent.CloseActions = (int)lReturnBusinessEventTransport.CloseActions;
                                 if (lReturnBusinessEvent == null)
                                 {
                                     LogHelper.LogInformation("business event not constructed");
+                                }
+                                else
+                                {
+                                    lReturnBusinessEvent.CloseActions = (int)lReturnBusinessEventTransport.CloseActions;
                                 }
                             }
                             break;
