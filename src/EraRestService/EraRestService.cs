@@ -69,8 +69,8 @@ namespace EraRestService
             BusinessEvent lReturnBusinessEvent = null;
             int lLoggedInLocationId = 0;
 
-            lUpdBusinessEventTransport.CallStatus = Convert.ToInt16((int)CallStatus.enumCallStatus.csFatalError);
-            lReturnBusinessEventTransport.CallStatus = Convert.ToInt16((int)CallStatus.enumCallStatus.csFatalError);
+            lUpdBusinessEventTransport.CallStatus = Convert.ToInt16(CallStatus.enumCallStatus.csFatalError);
+            lReturnBusinessEventTransport.CallStatus = Convert.ToInt16(CallStatus.enumCallStatus.csFatalError);
             
             try
             {
@@ -257,7 +257,7 @@ namespace EraRestService
                                 }
                                 else
                                 {
-                                    lReturnBusinessEvent.CloseActions = (int)lReturnBusinessEventTransport.CloseActions;
+                                    lReturnBusinessEvent.CloseActions = lReturnBusinessEventTransport.CloseActions;
                                 }
                             }
                             break;
@@ -311,7 +311,7 @@ namespace EraRestService
             }
             catch (Exception ex)
             {
-                lReturnBusinessEvent = businessEventToSave as BusinessEvent;
+                lReturnBusinessEvent = businessEventToSave;
                 lReturnBusinessEvent.CallStatus.Code = CallStatus.enumCallStatus.csError;
                 LogHelper.LogError(ex.Message, true);
             }
@@ -328,8 +328,8 @@ namespace EraRestService
             dravaLia.ListsTransport lReturnTranslist;
             List<EraList> lEraLists = new List<EraList>();
             dravaLia.Friday oListW = null;
-            object[] llrcResults;
-            Recordset lRSTemp = null;
+            object[] lListRecordsets;
+            Recordset lrsList = null;
             string[] lEraListTypeIds = null;
             var lSize = 0;
 
@@ -363,13 +363,13 @@ namespace EraRestService
 
                     if (lReturnTranslist.CallStatus != Convert.ToInt16(CallStatus.enumCallStatus.csFatalError))
                     {
-                        llrcResults = (object[])lReturnTranslist.rsLists;
+                        lListRecordsets = (object[])lReturnTranslist.rsLists;
                         for (int i = 0; i < lSize; i++)
                         {
-                            lRSTemp = (Recordset)llrcResults[i];
+                            lrsList = (Recordset)lListRecordsets[i];
 
                             LogHelper.LogInformation("calling ConstructEraList");
-                            var lEraList = EraListHelper.ConstructEraList((EraList.enumListType)Convert.ToInt32(lEraListTypeIds[i]), lRSTemp, (CallStatus.enumCallStatus)lReturnTranslist.CallStatus);
+                            var lEraList = EraListHelper.ConstructEraList((EraList.enumListType)Convert.ToInt32(lEraListTypeIds[i]), lrsList, (CallStatus.enumCallStatus)lReturnTranslist.CallStatus);
 
                             if (lEraList == null)
                             {
@@ -400,7 +400,7 @@ namespace EraRestService
         {
             symeTro.InventoryCheckTransport lReturnInventoryCheckTransport;
             InventoryCheck lInventoryCheck = null;
-            int lInventoryCheckId = Convert.ToInt32(id);
+            int lLocationId = Convert.ToInt32(id);
             bool lInit = Convert.ToBoolean(init);
             bool lGetLists = Convert.ToBoolean(getLists);
             symeTro.Inventory oInventoryCheckW = null;
@@ -432,7 +432,7 @@ namespace EraRestService
 
                 LogHelper.LogInformation("calling symeTro.GetOpenCheck");
 
-                lReturnInventoryCheckTransport = oInventoryCheckW.GetOpenCheck(lInventoryCheckId, lInit, userName, lGetLists, 1, 6, -1,clientApplication);
+                lReturnInventoryCheckTransport = oInventoryCheckW.GetOpenCheck(lLocationId, lInit, userName, lGetLists, 1, 6, -1,clientApplication);
 
                 if (lReturnInventoryCheckTransport.CallStatus == Convert.ToInt16(CallStatus.enumCallStatus.csOk))
                 {
@@ -1206,7 +1206,7 @@ namespace EraRestService
             pririRio.Image oImage = null;
             pririRio.ImageTransport lUpdImageTransport;
             pririRio.ImageTransport lReturnImageTransport;
-            Recordset lLRCTemp = null;
+            Recordset lrsDocumentItems = null;
             string userName = "UNAUTHENTICATED USER";
             string clientApplication = string.Empty;
             SmartRentAction result = new SmartRentAction { CallStatus = new CallStatus { Code = CallStatus.enumCallStatus.csFatalError } };
@@ -1283,17 +1283,17 @@ namespace EraRestService
                     {
                         LogHelper.LogInformation("constructing the Image Transport object");
 
-                        lLRCTemp = lUpdImageTransport.rsDocumentItems;
+                        lrsDocumentItems = lUpdImageTransport.rsDocumentItems;
 
                         foreach(var docItem in parser.SRAction.DocumentItems)
                         {
-                            lLRCTemp.AddNew();
-                            lLRCTemp.Fields["DocumentId"].Value = parser.SRAction.DocumentId;
-                            lLRCTemp.Fields["KeyId"].Value = parser.SRAction.EntityId;
-                            lLRCTemp.Fields["KeyGUID"].Value = parser.SRAction.EntityGUID;
-                            lLRCTemp.Fields["DocumentFileName"].Value = docItem.DocumentFileName;
-                            lLRCTemp.Fields["DocumentFilePath"].Value = docItem.DocumentFilePath;
-                            lLRCTemp.Update();
+                            lrsDocumentItems.AddNew();
+                            lrsDocumentItems.Fields["DocumentId"].Value = parser.SRAction.DocumentId;
+                            lrsDocumentItems.Fields["KeyId"].Value = parser.SRAction.EntityId;
+                            lrsDocumentItems.Fields["KeyGUID"].Value = parser.SRAction.EntityGUID;
+                            lrsDocumentItems.Fields["DocumentFileName"].Value = docItem.DocumentFileName;
+                            lrsDocumentItems.Fields["DocumentFilePath"].Value = docItem.DocumentFilePath;
+                            lrsDocumentItems.Update();
                         }
 
                         LogHelper.LogInformation("calling pririRio.Save");
@@ -1332,7 +1332,7 @@ namespace EraRestService
             return "overlaptest (" + id + ") ";
         }
 
-        public Test PutTest(Test aaa)
+        public Test PutTest(Test testToSave)
         {
             return new Test { TestId = 99 };
         }
@@ -1352,8 +1352,6 @@ namespace EraRestService
 
                 LoadSettings();
                 LogHelper.LogInformation("Setting loaded");
-
-                var lAuthToken = HttpContext.Current.Request.Headers["Authorization"];
 
                 var user = JsonConvert.DeserializeObject<User>(HttpContext.Current.Request.Headers["User"]);
 

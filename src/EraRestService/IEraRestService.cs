@@ -61,7 +61,7 @@ namespace EraRestService
 
         [OperationContract]
         [WebInvoke(Method = "PUT", UriTemplate = "Test", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json, BodyStyle = WebMessageBodyStyle.Bare)]
-        Test PutTest(Test aaa);
+        Test PutTest(Test testToSave);
 
         [OperationContract]
         [WebGet(UriTemplate = "User", ResponseFormat = WebMessageFormat.Json, BodyStyle = WebMessageBodyStyle.Bare)]
