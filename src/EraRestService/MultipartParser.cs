@@ -29,7 +29,7 @@ namespace EraRestService
                 Encoding encoding = Encoding.GetEncoding("iso-8859-1");
                 // Matches the empty spot right after the action part's name at the end of its
                 // line; the JSON body starts after the blank line that ends the part headers.
-                Regex regexOrgID = new Regex(@"(?<=SmartRentActionContent)(?=\r\n)");
+                Regex regexAction = new Regex(@"(?<=SmartRentActionContent)(?=\r\n)");
                 // Only parts whose header gives the name as filename*=utf-8'' are taken as files;
                 // the match runs to the end of that header line.
                 Regex regexFileName = new Regex(@"(?<=filename\*\=utf-8'')(.*?)(?=\r\n)");
@@ -46,46 +46,46 @@ namespace EraRestService
 
                     foreach (string section in sections)
                     {
-                        Match mOrgID = regexOrgID.Match(section);
-                        if (mOrgID.Success)
+                        Match mAction = regexAction.Match(section);
+                        if (mAction.Success)
                         {
                             // Skips the blank line that separates the part headers from the
                             // content.
-                            int orgpropStartIndex = section.IndexOf("\r\n\r\n", mOrgID.Index) + "\r\n\r\n".Length;
-                            string orgProperties = section.Substring(orgpropStartIndex);
+                            int actionStartIndex = section.IndexOf("\r\n\r\n", mAction.Index) + "\r\n\r\n".Length;
+                            string actionContent = section.Substring(actionStartIndex);
                             // Drops the CRLF that comes before the next boundary.
-                            int propEndIndex = orgProperties.LastIndexOf("\r\n");
-                            if (propEndIndex > -1)
+                            int actionEndIndex = actionContent.LastIndexOf("\r\n");
+                            if (actionEndIndex > -1)
                             {
-                                orgProperties = orgProperties.Substring(0, propEndIndex);
+                                actionContent = actionContent.Substring(0, actionEndIndex);
                             }
                             // If several action parts arrive, the last one wins.
-                            SRAction = JsonConvert.DeserializeObject<SmartRentAction>(Encoding.UTF8.GetString(encoding.GetBytes(orgProperties)));
+                            SRAction = JsonConvert.DeserializeObject<SmartRentAction>(Encoding.UTF8.GetString(encoding.GetBytes(actionContent)));
                         }
                         else
                         {
                             Match mFileName = regexFileName.Match(section);
                             if (mFileName.Success)
                             {
-                                UploadedFile UploadedFile = new UploadedFile();
-                                UploadedFile.FileName = Encoding.UTF8.GetString(encoding.GetBytes(mFileName.Value.Trim()));
+                                UploadedFile file = new UploadedFile();
+                                file.FileName = Encoding.UTF8.GetString(encoding.GetBytes(mFileName.Value.Trim()));
 
                                 // As with the action part, the content begins after the blank
                                 // line; the last CRLF is dropped below.
                                 int fileStartIndex = section.IndexOf("\r\n\r\n", mFileName.Index) + "\r\n\r\n".Length;
-                                string uploadedFile = section.Substring(fileStartIndex);
-                                int fileEndIndex = uploadedFile.LastIndexOf("\r\n");
+                                string fileContent = section.Substring(fileStartIndex);
+                                int fileEndIndex = fileContent.LastIndexOf("\r\n");
                                 if (fileEndIndex > -1)
                                 {
-                                    uploadedFile = uploadedFile.Substring(0, fileEndIndex);
+                                    fileContent = fileContent.Substring(0, fileEndIndex);
                                 }
-                                UploadedFile.Data = encoding.GetBytes(uploadedFile);
+                                file.Data = encoding.GetBytes(fileContent);
 
                                 if (UploadedFiles == null)
                                 {
                                     UploadedFiles = new List<UploadedFile>();
                                 }
-                                UploadedFiles.Add(UploadedFile);
+                                UploadedFiles.Add(file);
                                 Success = true;
                                 
                             }
