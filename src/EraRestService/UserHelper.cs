@@ -36,13 +36,13 @@ namespace EraRestService
                 using DirectorySearcher searcher = new DirectorySearcher(entry);
                 searcher.Filter = "(SAMAccountName=" + EscapeLdapFilterValue(userName) + ")";
                 searcher.PropertiesToLoad.Add("cn");
-                SearchResult aresult = searcher.FindOne();
-                if (aresult == null)
+                SearchResult searchResult = searcher.FindOne();
+                if (searchResult == null)
                 {
                     return false;
                 }
             }
-            catch (DirectoryServicesCOMException eeeeew)
+            catch (DirectoryServicesCOMException ex)
             {
                 ret = false;
             }
