@@ -70,7 +70,7 @@ namespace EraRestService
                 }
 
                 //get vehicle info & assign to vehicle object
-                if ((rsVehicleEvents.Fields["VehicleId"].Value is DBNull ? (System.Object)(0) : rsVehicleEvents.Fields["VehicleId"].Value) > 0 && rsVehicles != null)
+                if ((rsVehicleEvents.Fields["VehicleId"].Value is DBNull ? 0 : rsVehicleEvents.Fields["VehicleId"].Value) > 0 && rsVehicles != null)
                 {
                     // The filter narrows the shared vehicle recordset to this event's vehicle.
                     // RecordCount and Fields then reflect only the matching rows.
@@ -122,14 +122,14 @@ namespace EraRestService
                                         {
                                             DamageId = rsDamage.Fields["DamageID"].Value,
                                             Status = rsDamage.Fields["Status"].Value.ToString(),
-                                            VehicleEventId = rsDamage.Fields["VehicleEventID"].Value is DBNull ? (System.Object)(0) : rsDamage.Fields["VehicleEventID"].Value,
-                                            Area = rsDamage.Fields["DamageAreaID"].Value is DBNull ? (System.Object)(0) : rsDamage.Fields["DamageAreaID"].Value,
+                                            VehicleEventId = rsDamage.Fields["VehicleEventID"].Value is DBNull ? 0 : rsDamage.Fields["VehicleEventID"].Value,
+                                            Area = rsDamage.Fields["DamageAreaID"].Value is DBNull ? 0 : rsDamage.Fields["DamageAreaID"].Value,
                                             AreaDescription = rsDamage.Fields["LongDamageArea"].Value.ToString(),
-                                            Item = rsDamage.Fields["DamageItemID"].Value is DBNull ? (System.Object)(0) : rsDamage.Fields["DamageItemID"].Value,
+                                            Item = rsDamage.Fields["DamageItemID"].Value is DBNull ? 0 : rsDamage.Fields["DamageItemID"].Value,
                                             ItemDescription = rsDamage.Fields["DamageItem"].Value.ToString(),
-                                            Type = rsDamage.Fields["DamageTypeID"].Value is DBNull ? (System.Object)(0) : rsDamage.Fields["DamageTypeID"].Value,
+                                            Type = rsDamage.Fields["DamageTypeID"].Value is DBNull ? 0 : rsDamage.Fields["DamageTypeID"].Value,
                                             TypeDescription = rsDamage.Fields["DamageType"].Value.ToString(),
-                                            AccidentType = rsDamage.Fields["AccidentTypeId"].Value is DBNull ? (System.Object)(0) : rsDamage.Fields["AccidentTypeId"].Value,
+                                            AccidentType = rsDamage.Fields["AccidentTypeId"].Value is DBNull ? 0 : rsDamage.Fields["AccidentTypeId"].Value,
                                             Comment = rsDamage.Fields["Comment"].Value.ToString(),
                                             Cost = rsDamage.Fields["Cost"].Value,
                                             StartDateTime = rsDamage.Fields["StartDate"].Value is DBNull ? null : rsDamage.Fields["StartDate"].Value,
@@ -182,15 +182,15 @@ namespace EraRestService
                                             EventStatusId = (EquipmentEvent.enumEventStatus)rsEquipment.Fields["EventStatusId"].Value,
                                             Equipment = new Equipment()
                                             {
-                                                EquipmentId = rsEquipment.Fields["EquipmentId"].Value is DBNull ? (System.Object)(0) : rsEquipment.Fields["EquipmentId"].Value,
+                                                EquipmentId = rsEquipment.Fields["EquipmentId"].Value is DBNull ? 0 : rsEquipment.Fields["EquipmentId"].Value,
                                                 Description = rsEquipment.Fields["EquipmentTypeName"].Value.ToString(),
                                                 Detail = rsEquipment.Fields["EquipmentDescription"].Value.ToString(),
-                                                EquipmentTypeId = rsEquipment.Fields["EquipmentTypeId"].Value is DBNull ? (System.Object)(0) : rsEquipment.Fields["EquipmentTypeId"].Value,
+                                                EquipmentTypeId = rsEquipment.Fields["EquipmentTypeId"].Value is DBNull ? 0 : rsEquipment.Fields["EquipmentTypeId"].Value,
                                                 Identifier = rsEquipment.Fields["TagCode"].Value.ToString()
                                             },
                                             LocationOutId = rsEquipment.Fields["LocationIdOut"].Value,
                                             LocationInId = rsEquipment.Fields["LocationIdIn"].Value,
-                                            ReturnStatusId = rsEquipment.Fields["ReturnStatusId"].Value is DBNull ? (System.Object)(0) : rsEquipment.Fields["ReturnStatusId"].Value,
+                                            ReturnStatusId = rsEquipment.Fields["ReturnStatusId"].Value is DBNull ? 0 : rsEquipment.Fields["ReturnStatusId"].Value,
                                             TimeStamp = rsEquipment.Fields["Timestamp"].Value is DBNull ? null : BitConverter.ToInt64(rsEquipment.Fields["Timestamp"].Value, 0),
                                         };
                                         LogHelper.LogInformation("add EquipmentEvent to EquipmentEvent list");
