@@ -35,7 +35,7 @@ namespace EraRestService {
          // CS starts with the caller's code and is passed on to each vehicle event. It becomes
          // BusinessEventNotFound only when there is no event to return.
          EraModels.CallStatus       CS        = new EraModels.CallStatus() { Code = callStatusCode };
-         bool                       valid     = false;
+         bool                       found     = false;
 
          LogHelper.LogInformation("start", false, false);
 
@@ -169,15 +169,15 @@ namespace EraRestService {
                                  rsIdentifications.MoveFirst();
                                  do
                                  {
-                                    // valid is reset for each row. Here it means "already in the
-                                    // list", so a repeated IdentID is added only once.
-                                    valid = false;
+                                    // found is reset for each row and means "already in the list",
+                                    // so a repeated IdentID is added only once.
+                                    found = false;
                                     if ( RItem.IdentList != null && RItem.IdentList.Count > 0)
                                     {
-                                       valid = RItem.IdentList.Where(id => id.IdentId == rsIdentifications.Fields["IdentID"].Value).FirstOrDefault() != null;
+                                       found = RItem.IdentList.Where(id => id.IdentId == rsIdentifications.Fields["IdentID"].Value).FirstOrDefault() != null;
                                     }
                
-                                    if ( !valid )
+                                    if ( !found )
                                     {
                                        LogHelper.LogInformation("create Identification item", false, false);
                                        IItem = new EraModels.Identification()
@@ -257,15 +257,15 @@ namespace EraRestService {
                   rsVehicleEvents.MoveFirst();
                   do
                   {
-                     valid = false;
+                     found = false;
                      // Rows whose VehicleEventId is already in VEList are skipped, so repeated
                      // rows, for example from joins, produce one VehicleEvent each.
                      if ( VEList.Count > 0)
                      {
-                        valid = VEList.Where(ve => ve.VehicleEventId == rsVehicleEvents.Fields["VehicleEventId"].Value).FirstOrDefault() != null;
+                        found = VEList.Where(ve => ve.VehicleEventId == rsVehicleEvents.Fields["VehicleEventId"].Value).FirstOrDefault() != null;
                      }
 
-                     if ( !valid )
+                     if ( !found )
                      {
                         // Vehicle, damage and equipment rows are resolved inside
                         // VehicleEventHelper using the current vehicle event row.
